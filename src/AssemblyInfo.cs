@@ -19,3 +19,4 @@ using AddinExpress.FuzzyDuplicateFinder.Localization;
 
 [assembly: AssemblyVersion("2018.1.101.3172")]
 [assembly: AssemblyFileVersion("2018.1.101.3172")]
+[assembly: InternalsVisibleTo("xlFuzzyDuplicateFinder.Tests")]

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Threading;
 
 using ADXCOMMON = AddinExpress.AddIns.Common;
-using ADXWINDOWS = AddinExpress.AddIns.Windows;
 using ADXXL = AddinExpress.AddIns.XL;
 using ADXXLCONDITIONS = AddinExpress.AddIns.XL.LaunchConditions;
 using ADXTPLLOC = AddinExpress.AddIns.Templates.Localization;
@@ -327,7 +326,7 @@ namespace AddinExpress.FuzzyDuplicateFinder
                     enableTaskPane = true;
                     // Window redraw is frozen while the pane is built to avoid flicker. The
                     // finally block always unfreezes it, even if showing the pane throws.
-                    ADXWINDOWS.NativeMethods.APILockWindowUpdate(ADXWINDOWS.NativeMethods.GetActiveWindow());
+                    WinAPI.APILockWindowUpdate(WinAPI.GetActiveWindow());
                     try
                     {
                         ADXCOMMON.XlTaskPanesManager.ShowTaskPane(item, true);
@@ -335,7 +334,7 @@ namespace AddinExpress.FuzzyDuplicateFinder
                     }
                     finally
                     {
-                        ADXWINDOWS.NativeMethods.APILockWindowUpdate(IntPtr.Zero);
+                        WinAPI.APILockWindowUpdate(IntPtr.Zero);
                     }
                 }
                 // The pressed state is synced to the pane's real visibility, because the pane may

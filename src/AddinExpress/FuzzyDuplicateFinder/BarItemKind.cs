@@ -7,14 +7,9 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 using AddinExpress.MSO;
 using AddinExpress.XL;
-using AddinExpress.Extensions;
-using AddinExpress.XL.Templates;
 
 using AddinExpress.AddIns.Common;
-using AddinExpress.AddIns.Commands;
-using AddinExpress.AddIns.Windows;
 
-using xlFuzzyDuplicateFinder.WinForms;
 
 
 namespace AddinExpress.FuzzyDuplicateFinder

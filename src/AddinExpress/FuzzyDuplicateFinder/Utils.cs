@@ -2,7 +2,7 @@ using System;
 using Microsoft.Office.Interop.Excel;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Windows.Forms;
-using AblebitsFDFLoaderLib;
+using IxnenexFDFLoaderLib;
 using AddinExpress.AddIns.Common;
 using System.Runtime.InteropServices;
 using AddinExpress.AddIns.XL;
@@ -33,11 +33,11 @@ namespace AddinExpress.FuzzyDuplicateFinder
         {
           AdxThreadInfoProperties ret = 
             new AdxThreadInfoProperties();
-          ret.Init(typeof(AblebitsFDFLoaderClass),
+          ret.Init(typeof(IxnenexFDFLoaderClass),
             strings.ResourceManager, null, 
             System.Reflection.Assembly.GetExecutingAssembly(),
             AddinImages.find_fuzzy_matches_all_16_64,
-            AblebitsAddinBuyNowUrlCode.FuzzyDuplicateFinder);
+            IxnenexAddinBuyNowUrlCode.FuzzyDuplicateFinder);
           return ret;
         }
     }

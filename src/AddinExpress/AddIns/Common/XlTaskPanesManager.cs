@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using AddinExpress.Extensions;
 using AddinExpress.MSO;
 using AddinExpress.XL;
 namespace AddinExpress.AddIns.Common
