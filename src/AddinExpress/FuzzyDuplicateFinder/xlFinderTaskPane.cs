@@ -32,11 +32,9 @@ namespace AddinExpress.FuzzyDuplicateFinder
         private Label labelRange;
         private TableLayoutPanel panelOptions;
         private FlowLayoutPanel panelButtons;
-        private Button buttonSearch;
         private Button buttonApply;
         private Button buttonUndo;
         private Button buttonExport;
-        private Button buttonNewSearch;
         private ContextMenuStrip exportMenu;
         private ToolTip toolTip;
         private TreeListStore root;
@@ -91,8 +89,8 @@ namespace AddinExpress.FuzzyDuplicateFinder
             this.checkBoxSplitCell.CheckedChanged += delegate { this.comboBoxDelimiters.Enabled = this.checkBoxSplitCell.Checked; };
             this.comboBoxDelimiters = new DelimitersPicker();
             this.comboBoxDelimiters.Enabled = false;
-            this.buttonSearch = this.NewButton(ui.btnSearchTyposText, null, BarItemKind.mkFindTypos);
-            this.buttonSearch.Anchor = AnchorStyles.Right;
+            Button buttonSearch = this.NewButton(ui.btnSearchTyposText, null, BarItemKind.mkFindTypos);
+            buttonSearch.Anchor = AnchorStyles.Right;
 
             this.panelOptions = new TableLayoutPanel();
             this.panelOptions.Dock = DockStyle.Top;
@@ -113,18 +111,17 @@ namespace AddinExpress.FuzzyDuplicateFinder
             labelDelimiters.Anchor = AnchorStyles.Top | AnchorStyles.Left;
             this.panelOptions.Controls.Add(labelDelimiters, 0, 4);
             this.panelOptions.Controls.Add(this.comboBoxDelimiters, 1, 4);
-            this.panelOptions.Controls.Add(this.buttonSearch, 0, 5);
-            this.panelOptions.SetColumnSpan(this.buttonSearch, 2);
+            this.panelOptions.Controls.Add(buttonSearch, 0, 5);
+            this.panelOptions.SetColumnSpan(buttonSearch, 2);
 
             this.buttonApply = this.NewButton(ui.btnApplyChangesText, ui.btnApplyChangesToolTip, BarItemKind.mkApplyChanges);
             this.buttonUndo = this.NewButton(ui.btnUndoChangesText, ui.btnUndoChangesToolTip, BarItemKind.mkUndoChanges);
             this.buttonExport = this.NewButton(ui.btnExportAllText, ui.btnExportAllToolTip, BarItemKind.mkExportTo);
-            this.buttonNewSearch = this.NewButton(ui.btnNewSearchText, null, BarItemKind.mkNewSearch);
             this.panelButtons = new FlowLayoutPanel();
             this.panelButtons.Dock = DockStyle.Bottom;
             this.panelButtons.AutoSize = true;
             this.panelButtons.Padding = new Padding(4);
-            this.panelButtons.Controls.AddRange(new Control[] { this.buttonApply, this.buttonUndo, this.buttonExport, this.buttonNewSearch });
+            this.panelButtons.Controls.AddRange(new Control[] { this.buttonApply, this.buttonUndo, this.buttonExport, this.NewButton(ui.btnNewSearchText, null, BarItemKind.mkNewSearch) });
 
             this.exportMenu = new ContextMenuStrip();
             this.exportMenu.Items.Add(this.NewMenuItem(BarItemKind.mkExportToWorkSheet, Shortcut.None));
