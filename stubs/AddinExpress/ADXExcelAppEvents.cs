@@ -24,12 +24,10 @@ namespace AddinExpress.MSO
         public event ADXHostWindow_EventHandler WindowResize;
 
         public void RaiseWorkbookActivate(object workbook) { WorkbookActivate?.Invoke(this, workbook); }
-        public void RaiseNewWorkbook(object workbook) { NewWorkbook?.Invoke(this, workbook); }
         public void RaiseWorkbookOpen(object workbook) { WorkbookOpen?.Invoke(this, workbook); }
         public void RaiseSheetActivate(object sheet) { SheetActivate?.Invoke(this, sheet); }
         public void RaiseSheetDeactivate(object sheet) { SheetDeactivate?.Invoke(this, sheet); }
         public void RaiseWindowActivate(object workbook, object window) { WindowActivate?.Invoke(this, workbook, window); }
         public void RaiseWindowDeactivate(object workbook, object window) { WindowDeactivate?.Invoke(this, workbook, window); }
-        public void RaiseWindowResize(object workbook, object window) { WindowResize?.Invoke(this, workbook, window); }
     }
 }

@@ -10,7 +10,7 @@ using AddinExpress.MSO;
 
 namespace AddinExpress.XL
 {
-    public enum ADXExcelTaskPanePosition { Left, Right }
+    public enum ADXExcelTaskPanePosition { Right }
     [Flags] public enum ADXExcelAllowedDropPositions { Left = 1, Right = 2 }
     public enum ADXRegionBorderStyle { None }
     public enum ADXExcelVisualStyle { mvsOffice2007 }

@@ -8,14 +8,11 @@ using System.Drawing;
 namespace AddinExpress.MSO
 {
     public enum ADXRibbons { msrExcelWorkbook = 1 }
-    public enum ADXRibbonXControlSize { Regular, Large }
+    public enum ADXRibbonXControlSize { Large }
 
     public delegate void ADXRibbonOnAction_EventHandler(object sender, IRibbonControl control, bool pressed);
 
-    public interface IRibbonControl
-    {
-        string Id { get; }
-    }
+    public interface IRibbonControl { }
 
     public interface IADXRibbonComponent
     {

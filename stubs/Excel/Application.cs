@@ -1,11 +1,9 @@
 // Stand-in for Excel's object model (Microsoft.Office.Interop.Excel): an in-memory Excel; not the real product.
 // The application is a plain object; every Excel object handed out is a COM wrapper (ComValue.Wrap).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Office.Core;
@@ -42,10 +40,12 @@ namespace Microsoft.Office.Interop.Excel
 
         public object ConvertFormula(object Formula, XlReferenceStyle FromReferenceStyle, object ToReferenceStyle, object ToAbsolute, object RelativeTo)
         {
-            bool toR1C1 = (Given(ToReferenceStyle) ? (XlReferenceStyle)Convert.ToInt32(ToReferenceStyle) : FromReferenceStyle) == XlReferenceStyle.xlR1C1;
+            if (FromReferenceStyle != XlReferenceStyle.xlA1)
+                throw Error();
+            bool toR1C1 = Given(ToReferenceStyle) && (XlReferenceStyle)Convert.ToInt32(ToReferenceStyle) == XlReferenceStyle.xlR1C1;
             int type = Given(ToAbsolute) ? Convert.ToInt32(ToAbsolute) : 0;
             Range b = RelativeTo as Range;
-            return Rng.ConvertFormula((string)Formula, FromReferenceStyle == XlReferenceStyle.xlR1C1, toR1C1, type, b?.Row ?? 1, b?.Column ?? 1);
+            return Rng.ConvertFormula((string)Formula, toR1C1, type, b?.Row ?? 1, b?.Column ?? 1);
         }
 
         public object ExecuteExcel4Macro(string String)
@@ -128,7 +128,6 @@ namespace Microsoft.Office.Interop.Excel
             app.OnChanged();
             return ComValue.Wrap<Workbook>(book);
         }
-        public IEnumerator GetEnumerator() => app.books.Select(ComValue.Wrap<object>).ToList().GetEnumerator();
     }
 
     internal class Book : Workbook
@@ -149,7 +148,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public string Name { get; }
         public Sheets Worksheets => ComValue.Wrap<Sheets>(list);
-        public Sheets Sheets => Worksheets;
         public object ActiveSheet => ComValue.Wrap<object>(active);
 
         public void Activate()
@@ -184,15 +182,13 @@ namespace Microsoft.Office.Interop.Excel
             book.app.OnChanged();
             return ComValue.Wrap<object>(sheet);
         }
-
-        public IEnumerator GetEnumerator() => book.sheets.Select(ComValue.Wrap<object>).ToList().GetEnumerator();
     }
 
     internal class Win : Window
     {
         internal Book book;
         public object ActiveSheet => book.ActiveSheet;
-        public XlWindowState WindowState { get; set; } = XlWindowState.xlNormal;
+        public XlWindowState WindowState => XlWindowState.xlNormal;
     }
 
     internal class Sheet : Worksheet
@@ -210,10 +206,7 @@ namespace Microsoft.Office.Interop.Excel
             selection = Range(1, 1, 1, 1);
         }
 
-        public string Name { get; set; }
-        public int Index => book.sheets.IndexOf(this) + 1;
-        public object Parent => ComValue.Wrap<object>(book);
-        public bool AutoFilterMode { get; set; }
+        public string Name { get; }
         public bool FilterMode { get; set; }
         public bool ProtectContents { get; set; }
         public Range Cells => ComValue.Wrap<Range>(Range(1, 1, MaxRows, MaxColumns));

@@ -2,7 +2,6 @@
 // COM-imported interfaces, so that objects can be handed out as COM wrappers that Marshal.ReleaseComObject accepts
 // under Mono. A call on a wrapper goes through COM: its returns pass the ComValue marshaler, so wrappers stay wrappers.
 using System;
-using System.Collections;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
@@ -13,7 +12,7 @@ using static System.Runtime.InteropServices.UnmanagedType;
 
 namespace Microsoft.Office.Core
 {
-    public enum MsoAppLanguageID { msoLanguageIDInstall = 1, msoLanguageIDUI = 2 }
+    public enum MsoAppLanguageID { msoLanguageIDUI = 2 }
 
     [ComImport, Guid("5E7A0001-0000-4000-8000-000000000001"), InterfaceType(InterfaceIsDual)]
     public interface LanguageSettings
@@ -25,8 +24,8 @@ namespace Microsoft.Office.Core
 namespace Microsoft.Office.Interop.Excel
 {
     public enum XlReferenceStyle { xlA1 = 1, xlR1C1 = -4150 }
-    public enum XlReferenceType { xlAbsolute = 1, xlAbsRowRelColumn = 2, xlRelRowAbsColumn = 3, xlRelative = 4 }
-    public enum XlWindowState { xlMaximized = -4137, xlMinimized = -4140, xlNormal = -4143 }
+    public enum XlReferenceType { xlAbsolute = 1 }
+    public enum XlWindowState { xlMinimized = -4140, xlNormal = -4143 }
 
     [ComImport, Guid("5E7A0001-0000-4000-8000-000000000002"), InterfaceType(InterfaceIsDual)]
     public interface _Application
@@ -52,14 +51,12 @@ namespace Microsoft.Office.Interop.Excel
     public interface Application : _Application { }
 
     [ComImport, Guid("5E7A0001-0000-4000-8000-000000000004"), InterfaceType(InterfaceIsDual)]
-    public interface Workbooks : IEnumerable
+    public interface Workbooks
     {
         int Count { get; }
         Workbook this[object Index] { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
         [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))]
         Workbook Add([Optional] object Template);
-        [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))]
-        new IEnumerator GetEnumerator();
     }
 
     [ComImport, Guid("5E7A0001-0000-4000-8000-000000000005"), InterfaceType(InterfaceIsDual)]
@@ -67,34 +64,28 @@ namespace Microsoft.Office.Interop.Excel
     {
         string Name { get; }
         Sheets Worksheets { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
-        Sheets Sheets { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
         object ActiveSheet { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
         void Activate();
     }
 
     [ComImport, Guid("5E7A0001-0000-4000-8000-000000000006"), InterfaceType(InterfaceIsDual)]
-    public interface Sheets : IEnumerable
+    public interface Sheets
     {
         int Count { get; }
         object this[object Index] { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
         [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))]
         object Add([Optional] object Before, [Optional] object After, [Optional] object Count, [Optional] object Type);
-        [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))]
-        new IEnumerator GetEnumerator();
     }
 
     [ComImport, Guid("5E7A0001-0000-4000-8000-000000000007"), InterfaceType(InterfaceIsDual)]
     public interface _Worksheet
     {
-        string Name { get; set; }
-        int Index { get; }
-        object Parent { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
+        string Name { get; }
         void Activate();
         Range Cells { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
         Range UsedRange { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
         [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))]
         Range get_Range(object Cell1, [Optional] object Cell2);
-        bool AutoFilterMode { get; set; }
         bool FilterMode { get; set; }
         bool ProtectContents { get; set; }
     }
@@ -110,33 +101,23 @@ namespace Microsoft.Office.Interop.Excel
             [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get;
             [param: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] set;
         }
-        object Value2
-        {
-            [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get;
-            [param: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] set;
-        }
-        object Text { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
         int Row { get; }
         int Column { get; }
         int Count { get; }
         Range Rows { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
         Range Columns { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
-        Range Cells { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
-        Range this[object RowIndex, [Optional] object ColumnIndex] { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
+        Range this[object RowIndex, object ColumnIndex] { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
         string get_Address([Optional] object RowAbsolute, [Optional] object ColumnAbsolute, [Optional] XlReferenceStyle ReferenceStyle, [Optional] object External, [Optional] object RelativeTo);
         string get_AddressLocal([Optional] object RowAbsolute, [Optional] object ColumnAbsolute, [Optional] XlReferenceStyle ReferenceStyle, [Optional] object External, [Optional] object RelativeTo);
-        Worksheet Worksheet { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
         [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))]
         object Select();
-        [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))]
-        object Activate();
     }
 
     [ComImport, Guid("5E7A0001-0000-4000-8000-00000000000A"), InterfaceType(InterfaceIsDual)]
     public interface Window
     {
         object ActiveSheet { [return: MarshalAs(CustomMarshaler, MarshalTypeRef = typeof(ComValue))] get; }
-        XlWindowState WindowState { get; set; }
+        XlWindowState WindowState { get; }
     }
 
     /// <summary>The Application.Range property: Range[address] on the active sheet, as a COM wrapper.</summary>

@@ -9,7 +9,6 @@ namespace Microsoft.Office.Interop.Excel
     internal class Rng : Range
     {
         private static readonly Regex A1 = new Regex(@"(?<![\w$.])(\$?)([A-Za-z]{1,3})(\$?)(\d+)(?![\w(])");
-        private static readonly Regex R1C1 = new Regex(@"(?<![\w$.])[Rr](\[-?\d+\]|\d*)[Cc](\[-?\d+\]|\d*)(?![\w(\[])");
         private static readonly Regex Address = new Regex(@"^\$?([A-Za-z]{1,3})\$?(\d+)(?::\$?([A-Za-z]{1,3})\$?(\d+))?$");
 
         private readonly Sheet sheet;
@@ -35,16 +34,6 @@ namespace Microsoft.Office.Interop.Excel
         public int Count => kind == 1 ? Height : kind == 2 ? Width : Height * Width;
         public Range Rows => Kind(1);
         public Range Columns => Kind(2);
-        public Range Cells => Kind(0);
-        public Worksheet Worksheet => ComValue.Wrap<Worksheet>(sheet);
-        public object Text
-        {
-            get
-            {
-                var texts = Enumerable.Range(r1, Height).SelectMany(r => Enumerable.Range(c1, Width).Select(c => Format(sheet.Get(r, c)))).Distinct().Take(2).ToList();
-                return texts.Count == 1 ? texts[0] : null;
-            }
-        }
 
         public object Value
         {
@@ -71,20 +60,12 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        public object Value2 { get => Value; set => Value = value; }
-
         public Range this[object RowIndex, object ColumnIndex]
         {
             get
             {
-                int i = Convert.ToInt32(RowIndex) - 1;
-                if (ApplicationClass.Given(ColumnIndex))
-                    return Cell(r1 + i, c1 + Convert.ToInt32(ColumnIndex) - 1);
-                if (kind == 1)
-                    return ComValue.Wrap<Range>(sheet.Range(r1 + i, c1, r1 + i, c2));
-                if (kind == 2)
-                    return ComValue.Wrap<Range>(sheet.Range(r1, c1 + i, r2, c1 + i));
-                return Cell(r1 + i / Width, c1 + i % Width);
+                int row = r1 + Convert.ToInt32(RowIndex) - 1, column = c1 + Convert.ToInt32(ColumnIndex) - 1;
+                return ComValue.Wrap<Range>(sheet.Range(row, column, row, column));
             }
         }
 
@@ -98,8 +79,6 @@ namespace Microsoft.Office.Interop.Excel
             string address = Ref(r1, c1, ra, ca, r1c1, br, bc);
             if (Height * Width > 1)
                 address += ":" + Ref(r2, c2, ra, ca, r1c1, br, bc);
-            if (ApplicationClass.Given(External) && Convert.ToBoolean(External))
-                address = "[" + sheet.book.Name + "]" + sheet.Name + "!" + address;
             return address;
         }
 
@@ -115,12 +94,7 @@ namespace Microsoft.Office.Interop.Excel
             return true;
         }
 
-        public object Activate() => Select();
-
         private Range Kind(int kind) => ComValue.Wrap<Range>(sheet.Range(r1, c1, r2, c2, kind));
-        private Range Cell(int row, int column) => ComValue.Wrap<Range>(sheet.Range(row, column, row, column));
-
-        private static string Format(object value) => value is bool b ? (b ? "TRUE" : "FALSE") : Convert.ToString(value, CultureInfo.CurrentCulture);
 
         /// <summary>The range an A1 address ("B2", "$A$1:$C$4") names; with Cell2, the range spanning both.</summary>
         internal static Rng Parse(Sheet sheet, object cell1, object cell2)
@@ -136,39 +110,20 @@ namespace Microsoft.Office.Interop.Excel
             return sheet.Range(Math.Min(range.r1, other.r1), Math.Min(range.c1, other.c1), Math.Max(range.r2, other.r2), Math.Max(range.c2, other.c2));
         }
 
-        /// <summary>Rewrites each cell reference of a formula from one reference style to the other; type 0 keeps
-        /// each reference absolute or relative, otherwise it is an XlReferenceType.</summary>
-        internal static string ConvertFormula(string formula, bool fromR1C1, bool toR1C1, int type, int br, int bc)
+        /// <summary>Rewrites each A1 cell reference of a formula in the given reference style; type 0 keeps each
+        /// reference absolute or relative, otherwise it is an XlReferenceType code (1 absolute ... 4 relative).</summary>
+        internal static string ConvertFormula(string formula, bool toR1C1, int type, int br, int bc)
         {
-            return (fromR1C1 ? R1C1 : A1).Replace(formula, m =>
+            return A1.Replace(formula, m =>
             {
-                int r, c;
-                bool ra, ca;
-                if (fromR1C1)
-                {
-                    Part(m.Groups[1].Value, br, out r, out ra);
-                    Part(m.Groups[2].Value, bc, out c, out ca);
-                }
-                else
-                {
-                    ca = m.Groups[1].Length > 0;
-                    c = Letters(m.Groups[2].Value);
-                    ra = m.Groups[3].Length > 0;
-                    r = Number(m.Groups[4].Value);
-                }
+                bool ca = m.Groups[1].Length > 0, ra = m.Groups[3].Length > 0;
                 if (type != 0)
                 {
                     ra = type == 1 || type == 2;
                     ca = type == 1 || type == 3;
                 }
-                return Ref(r, c, ra, ca, toR1C1, br, bc);
+                return Ref(Number(m.Groups[4].Value), Letters(m.Groups[2].Value), ra, ca, toR1C1, br, bc);
             });
-        }
-
-        private static void Part(string text, int origin, out int value, out bool absolute)
-        {
-            absolute = text.Length > 0 && text[0] != '[';
-            value = absolute ? Number(text) : origin + (text.Length == 0 ? 0 : Number(text.Trim('[', ']')));
         }
 
         private static string Ref(int row, int column, bool ra, bool ca, bool r1c1, int br, int bc)

@@ -17,7 +17,7 @@ namespace ExcelHost
         private const string AddinFile = "xlFuzzyDuplicateFinder.dll";
 
         // The public ADXAddinModule subclass marked with ProgId in the add-in beside the host.
-        public static Type FindModuleType()
+        private static Type FindModuleType()
         {
             Assembly addin = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == Path.GetFileNameWithoutExtension(AddinFile))
                 ?? Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AddinFile));

@@ -7,7 +7,6 @@ namespace IxnenexFDFLoaderLib
         public bool Property3 { get { return false; } }
         public bool Property4 { get { return false; } }
         public int Property7 { get { return 0; } }
-        public void Method1(string key, string prefix) { }
         public void Method3() { }
     }
 }

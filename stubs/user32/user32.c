@@ -34,4 +34,3 @@ int GetWindowRect(void *hwnd, RECT *rect)
 int LockWindowUpdate(void *hwnd) { return 0; }
 int IsWindowUnicode(void *hwnd) { return 0; }
 int PostMessage(void *hwnd, int msg, void *wparam, void *lparam) { return 0; }
-int PostMessageW(void *hwnd, int msg, void *wparam, void *lparam) { return 0; }

@@ -37,7 +37,7 @@ namespace xlFuzzyDuplicateFinder.Tests
                 this.Columns.Add(new TableColumn { Caption = "Address", FieldName = "Address" });
                 this.Group = this.Nodes.Add("Smith", "Smith", null, string.Empty);
                 this.Child = this.Group.Nodes.Add("Smithe", "Smithe", null, "$A$1");
-                this.Group.Expand();
+                this.Group.Expanded = true;
             }
 
             public Point TextOf(TableNode node, int column)

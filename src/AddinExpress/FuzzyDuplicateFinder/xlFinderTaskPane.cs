@@ -798,34 +798,18 @@ namespace AddinExpress.FuzzyDuplicateFinder
                 this.ShowMessage(messages.msgSelectValues);
                 return;
             }
-            int failed = 0;
-            this.Execute(ui.processApplyChanges, children.Count, delegate (ProgressValueArgs e)
+            this.WriteCells(children.FindAll(IsChanged), delegate (TableNode child, SearchItem item)
             {
-                foreach (TableNode child in children)
+                string value = child.GetValue(FuzzyFinderTreeList.ciRightValue) as string;
+                if (!item.SetExcelValue(this.ExcelApp, value, this.searchDelimiters))
                 {
-                    e.UpdatePosition();
-                    SearchItem item = (child.Tag as TreeListStore).Value;
-                    string value = child.GetValue(FuzzyFinderTreeList.ciRightValue) as string;
-                    if (!IsChanged(child))
-                    {
-                        continue;
-                    }
-                    if (item.SetExcelValue(this.ExcelApp, value, this.searchDelimiters))
-                    {
-                        item.NewValue = value;
-                        item.IsApply = true;
-                        item.Changed = false;
-                    }
-                    else
-                    {
-                        failed++;
-                    }
+                    return false;
                 }
+                item.NewValue = value;
+                item.IsApply = true;
+                item.Changed = false;
+                return true;
             });
-            if (failed > 0)
-            {
-                this.ShowMessage(messages.msgSomeValuesNotCorrected);
-            }
         }
 
         private void UndoChanges()
@@ -835,20 +819,31 @@ namespace AddinExpress.FuzzyDuplicateFinder
             {
                 return;
             }
+            this.WriteCells(children, delegate (TableNode child, SearchItem item)
+            {
+                if (!item.ResetExcelValue(this.ExcelApp, item.Value, this.searchDelimiters))
+                {
+                    return false;
+                }
+                item.NewValue = item.Value;
+                item.IsApply = false;
+                UpdateChanged(child);
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Runs write on each child under the progress dialog and reports the ones it could not write.
+        /// </summary>
+        private void WriteCells(List<TableNode> children, Func<TableNode, SearchItem, bool> write)
+        {
             int failed = 0;
             this.Execute(ui.processApplyChanges, children.Count, delegate (ProgressValueArgs e)
             {
                 foreach (TableNode child in children)
                 {
                     e.UpdatePosition();
-                    SearchItem item = (child.Tag as TreeListStore).Value;
-                    if (item.ResetExcelValue(this.ExcelApp, item.Value, this.searchDelimiters))
-                    {
-                        item.NewValue = item.Value;
-                        item.IsApply = false;
-                        UpdateChanged(child);
-                    }
-                    else
+                    if (!write(child, (child.Tag as TreeListStore).Value))
                     {
                         failed++;
                     }
@@ -967,7 +962,6 @@ namespace AddinExpress.FuzzyDuplicateFinder
     /// (Enter adds each typed character checked). Symbols is the checked set.
     /// </summary>
     [ComVisible(false)]
-    [ToolboxItem(false)]
     internal class DelimitersPicker : UserControl
     {
         private readonly CheckedListBox list = new CheckedListBox();

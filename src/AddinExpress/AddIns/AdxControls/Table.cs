@@ -395,7 +395,7 @@ namespace AddinExpress.AddIns.AdxControls
             }
             if (this.pressedNode != null && node == this.pressedNode && column == this.pressedColumn)
             {
-                if (this.EditorBehavior == TableEditorBehavior.mkClickOnCellCharacter && part == Part.Text && Control.ModifierKeys == Keys.None)
+                if (part == Part.Text && Control.ModifierKeys == Keys.None)
                 {
                     this.ShowEditor(node, column);
                 }
@@ -404,16 +404,6 @@ namespace AddinExpress.AddIns.AdxControls
             this.headerColumn = this.resizeColumn = null;
             this.pressedNode = null;
             this.Invalidate();
-        }
-
-        protected override void OnMouseDoubleClick(MouseEventArgs e)
-        {
-            base.OnMouseDoubleClick(e);
-            Part part = this.HitTest(e.Location, out TableNode node, out TableColumn column);
-            if (this.EditorBehavior == TableEditorBehavior.mkDoubleClick && (part == Part.Text || part == Part.Cell))
-            {
-                this.ShowEditor(node, column);
-            }
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -494,7 +484,7 @@ namespace AddinExpress.AddIns.AdxControls
                 case Keys.Left:
                     if (node != null && node.Expanded && node.Nodes.Count > 0)
                     {
-                        node.Collapse();
+                        node.Expanded = false;
                     }
                     else if (node?.ParentNode != null)
                     {
@@ -502,7 +492,10 @@ namespace AddinExpress.AddIns.AdxControls
                     }
                     break;
                 case Keys.Right:
-                    node?.Expand();
+                    if (node != null)
+                    {
+                        node.Expanded = true;
+                    }
                     break;
                 case Keys.Space:
                     if (node != null && this.CheckNodeOnSpaceKey)

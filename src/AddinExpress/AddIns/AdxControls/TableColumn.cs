@@ -10,9 +10,11 @@ namespace AddinExpress.AddIns.AdxControls
         mkImage
     }
 
+    /// <summary>
+    /// A click on the text of an editable cell opens its editor (the only behaviour).
+    /// </summary>
     public enum TableEditorBehavior
     {
-        mkDoubleClick,
         mkClickOnCellCharacter
     }
 

@@ -52,16 +52,6 @@ namespace AddinExpress.AddIns.AdxControls
             }
         }
 
-        public void Expand()
-        {
-            this.Expanded = true;
-        }
-
-        public void Collapse()
-        {
-            this.Expanded = false;
-        }
-
         public object GetValue(int columnIndex)
         {
             return columnIndex < this.values.Count ? this.values[columnIndex] : null;
@@ -94,11 +84,7 @@ namespace AddinExpress.AddIns.AdxControls
 
         public TableNode Add(params object[] values)
         {
-            return this.Add(new TableNode(values));
-        }
-
-        public new TableNode Add(TableNode node)
-        {
+            TableNode node = new TableNode(values);
             base.Add(node);
             return node;
         }
@@ -109,12 +95,6 @@ namespace AddinExpress.AddIns.AdxControls
             item.Owner = this;
             base.InsertItem(index, item);
             this.Table?.RowsChanged();
-        }
-
-        protected override void SetItem(int index, TableNode item)
-        {
-            this.RemoveAt(index);
-            this.Insert(index, item);
         }
 
         protected override void RemoveItem(int index)
@@ -187,12 +167,6 @@ namespace AddinExpress.AddIns.AdxControls
             item.Selected = true;
             base.InsertItem(index, item);
             this.Changed();
-        }
-
-        protected override void SetItem(int index, TableNode item)
-        {
-            this.RemoveAt(index);
-            this.Insert(index, item);
         }
 
         protected override void RemoveItem(int index)

@@ -15,14 +15,12 @@ namespace AddinExpress.AddIns.Common
     internal class AdxThreadInfoProperties
     {
         internal Type LoaderType;
-        internal IWin32Window Owner;
         internal Assembly Assembly;
         internal Icon Icon;
 
         internal void Init(Type loaderType, ResourceManager resources, IWin32Window owner, Assembly assembly, Icon icon, IxnenexAddinBuyNowUrlCode buyNowCode)
         {
             LoaderType = loaderType;
-            Owner = owner;
             Assembly = assembly;
             Icon = icon;
         }
@@ -63,25 +61,21 @@ namespace AddinExpress.AddIns.Common
             get { return ((AssemblyProductAttribute)Attribute.GetCustomAttribute(props.Assembly, typeof(AssemblyProductAttribute))).Product; }
         }
 
-        private void show(string title, string text, bool modal)
+        private void show(string title, string text)
         {
-            LicenceForm form = new LicenceForm(title, props.Icon, product + Environment.NewLine + "Version " + props.Assembly.GetName().Version + Environment.NewLine + Environment.NewLine + text);
-            if (!modal)
-                form.Show(props.Owner);
-            else
-                using (form)
-                    form.ShowDialog(props.Owner);
+            using (LicenceForm form = new LicenceForm(title, props.Icon, product + Environment.NewLine + "Version " + props.Assembly.GetName().Version + Environment.NewLine + Environment.NewLine + text))
+                form.ShowDialog();
         }
 
         internal void ShowAboutForm(bool modal)
         {
             string state = RegisteredVersion ? "Registered copy." : TrialDays > 0 ? "Trial version: " + TrialDays + " days left." : "Not registered: the trial period has ended.";
-            show("About " + product, state, modal);
+            show("About " + product, state);
         }
 
         internal void ShowBuyNowForm()
         {
-            show(product + ": buy now", "This copy is not registered and its trial period has ended. Buy a licence to go on using it.", true);
+            show(product + ": buy now", "This copy is not registered and its trial period has ended. Buy a licence to go on using it.");
         }
 
         public void Dispose()

@@ -94,11 +94,9 @@ namespace AddinExpress.AddIns.Common
     internal class DisplayModeParameters
     {
         internal static DisplayModeParameters Instance;
-        internal readonly string OptionsKey;
 
         internal DisplayModeParameters(string optionsKey)
         {
-            OptionsKey = optionsKey;
         }
     }
 
