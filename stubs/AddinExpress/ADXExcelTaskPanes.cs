@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using AddinExpress.MSO;
@@ -97,10 +98,23 @@ namespace AddinExpress.XL
                 Control host = ADXExcelTaskPanesManager.DockHost;
                 if (host != null)
                 {
+                    // The frame Excel gives a docked pane: a caption strip with the pane's Text and, if set, a close button.
+                    Panel frame = new Panel { Dock = DockStyle.Fill };
+                    Label caption = new Label { Dock = DockStyle.Top, Height = 24, Text = pane.Text, TextAlign = ContentAlignment.MiddleLeft };
+                    pane.TextChanged += (s, e) => caption.Text = pane.Text;
+                    if (CloseButton)
+                    {
+                        Button close = new Button { Dock = DockStyle.Right, Width = 24, Text = "\u00D7", FlatStyle = FlatStyle.Flat };
+                        close.FlatAppearance.BorderSize = 0;
+                        close.Click += (s, e) => pane.Hide();
+                        caption.Controls.Add(close);
+                    }
                     pane.TopLevel = false;
                     pane.FormBorderStyle = FormBorderStyle.None;
                     pane.Dock = DockStyle.Fill;
-                    host.Controls.Add(pane);
+                    frame.Controls.Add(pane);
+                    frame.Controls.Add(caption);
+                    host.Controls.Add(frame);
                 }
                 TaskPaneInstance = pane;
             }
@@ -111,8 +125,10 @@ namespace AddinExpress.XL
         {
             if (TaskPaneInstance != null && !TaskPaneInstance.IsDisposed)
             {
+                Control frame = TaskPaneInstance.Parent;
                 TaskPaneInstance.Hide();
                 TaskPaneInstance.Dispose();
+                frame?.Dispose();
             }
             TaskPaneInstance = null;
         }
@@ -131,16 +147,19 @@ namespace AddinExpress.XL
                 Focus();
         }
 
-        // A docked pane shows its dock host with it, and hides it with the last pane.
+        // A docked pane shows its frame and dock host with it, and hides the frame, and the host with the last pane.
         protected override void SetVisibleCore(bool value)
         {
-            Control host = TopLevel ? null : Parent;
-            if (host != null && value)
-                host.Visible = true;
+            Control frame = TopLevel ? null : Parent;
+            if (frame != null && value)
+                frame.Visible = frame.Parent.Visible = true;
             base.SetVisibleCore(value);
             Active = value;
-            if (host != null && !value)
-                host.Visible = host.Controls.OfType<ADXExcelTaskPane>().Any(p => p.Active);
+            if (frame != null && !value)
+            {
+                frame.Visible = false;
+                frame.Parent.Visible = frame.Parent.Controls.Cast<Control>().SelectMany(f => f.Controls.OfType<ADXExcelTaskPane>()).Any(p => p.Active);
+            }
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)

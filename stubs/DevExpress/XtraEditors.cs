@@ -35,6 +35,8 @@ namespace DevExpress.XtraEditors
 
     public class LabelControl : Label
     {
+        // DevExpress's label sizes itself to its text.
+        public LabelControl() { AutoSize = true; }
         public LookAndFeelSettings LookAndFeel { get; } = new LookAndFeelSettings();
     }
 }

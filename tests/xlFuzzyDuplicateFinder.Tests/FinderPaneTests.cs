@@ -112,6 +112,27 @@ namespace xlFuzzyDuplicateFinder.Tests
         }
 
         [Fact]
+        public void CancelStopsTheSearchAndTheNextSearchRunsInFull()
+        {
+            WithPane(Enumerable.Repeat(Names, 100).SelectMany(r => r).ToArray(), (pane, app) =>
+            {
+                TestHost.Ui(() => app.get_Range("A1", "B300").Select());
+                Assert.Empty(TestHost.Dialogs(DialogResult.OK, () =>
+                {
+                    using (Timer cancel = new Timer { Interval = 1 })
+                    {
+                        cancel.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.OfType<ProgressForm>().SingleOrDefault()?.Controls.OfType<Button>().Single().PerformClick();
+                        cancel.Start();
+                        pane.DoAction(null, BarItemKind.mkFindTypos);
+                    }
+                }));
+                TestHost.Ui(() => Assert.Empty(pane.treeList.Nodes));
+                Assert.Empty(Search(pane, app, "A1", "B3"));
+                TestHost.Ui(() => Assert.Equal(2, pane.treeList.Nodes.Count));
+            });
+        }
+
+        [Fact]
         public void CaseAndMinimumLengthDecideWhatIsCompared()
         {
             WithPane(new[] { new object[] { "Apple", "ab" }, new object[] { "apple", "ac" } }, (pane, app) =>

@@ -132,6 +132,7 @@ namespace AddinExpress.FuzzyDuplicateFinder
 		public static DialogResult DialogExecute(ProgressMethod progressMethod, bool showProgressDialog)
 		{
 			CurrentHandle = IntPtr.Zero;
+			cancel = false;
 			if (!showProgressDialog)
 			{
 				if(progressMethod != null)

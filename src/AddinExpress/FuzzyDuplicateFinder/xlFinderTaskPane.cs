@@ -615,17 +615,21 @@ namespace AddinExpress.FuzzyDuplicateFinder
                 {
                     this.CollectItems(values, row, column, sheetName, items, e);
                     e.Text = ui.processSearchItems;
-                    groups = this.FindGroups(items, e);
+                    groups = e.Cancel ? null : this.FindGroups(items, e);
                 });
-                if (items.Count == 0)
+                if (groups == null)
+                {
+                    // Cancelled: nothing to show.
+                }
+                else if (items.Count == 0)
                 {
                     this.ShowMessage(messages.msgNoString);
                 }
-                else if ((groups != null) && (groups.Count == 0))
+                else if (groups.Count == 0)
                 {
                     this.ShowMessage(messages.msgNoDuplicates);
                 }
-                else if (groups != null)
+                else
                 {
                     this.Execute(ui.processUpdateTree, groups.Count, delegate (ProgressValueArgs e) { this.FillTree(groups, e); });
                     this.ShowResults(true);
@@ -652,6 +656,10 @@ namespace AddinExpress.FuzzyDuplicateFinder
                 for (int c = c0; c <= values.GetUpperBound(1); c++)
                 {
                     e.UpdatePosition();
+                    if (e.Cancel)
+                    {
+                        return;
+                    }
                     string text = values[r, c] as string;
                     if (string.IsNullOrEmpty(text))
                     {
