@@ -129,6 +129,9 @@ namespace xlFuzzyDuplicateFinder.Tests
                 TestHost.Ui(() => Assert.Empty(pane.treeList.Nodes));
                 Assert.Empty(Search(pane, app, "A1", "B3"));
                 TestHost.Ui(() => Assert.Equal(2, pane.treeList.Nodes.Count));
+                // A cancelled run reports Cancel to DialogExecute's caller.
+                TestHost.Ui(() => Assert.Equal(DialogResult.Cancel, ProgressForm.DialogExecute(e =>
+                    System.Windows.Forms.Application.OpenForms.OfType<ProgressForm>().Single().Controls.OfType<Button>().Single().PerformClick(), true)));
             });
         }
 

@@ -237,10 +237,12 @@ namespace AddinExpress.FuzzyDuplicateFinder
 
 		private void enableButtons(bool enabled)
 		{
-			// The menu buttons created in GetRibbonBox replace this field, so only the last
-			// created button follows enable requests.
+			// The menu button created in GetRibbonBox for the duplicate menu replaces ribbonButton1,
+			// so only the last created of those two follows enable requests.
 			if(ribbonButton1 != null)
 				ribbonButton1.Enabled = enabled;
+			if(ribbonButton2 != null)
+				ribbonButton2.Enabled = enabled;
 		}
 
 		/// <summary>
@@ -290,14 +292,18 @@ namespace AddinExpress.FuzzyDuplicateFinder
 			if (xlApp == null)
 				xlApp = module.HostApplication as Microsoft.Office.Interop.Excel._Application;
 
-            // Read before the checks so it can be released at the end; a null active sheet skips
-            // the pane entirely.
+            // Read before the checks and released on every way out; a null active sheet skips the
+            // pane entirely.
             Object objactive = xlApp.ActiveSheet;
 
             if (ADXXLCONDITIONS.Check(AddinImages.find_fuzzy_matches_all_16_64,
                             ADXADDIN.Localization.strings.ProductNameShort,
                             ADXXLCONDITIONS.lcKind.lcThereAreMinimumOneWorksheet) == ADXXLCONDITIONS.CheckResult.Deny)
+            {
+                if (objactive != null)
+                    Marshal.ReleaseComObject(objactive);
                 return false;
+            }
 
 			// An empty caption here makes the check's denial quiet, so the information message
 			// below is the one the user sees.
@@ -307,6 +313,8 @@ namespace AddinExpress.FuzzyDuplicateFinder
 				ADXCOMMON.Messages.ShowInformation(AddinImages.find_fuzzy_matches_all_16_64,
 					ADXTPLLOC.messages.WarningProtectedRange,
 					Localization.strings.ProductNameShort);
+				if (objactive != null)
+					Marshal.ReleaseComObject(objactive);
 				return false;
 			}
 

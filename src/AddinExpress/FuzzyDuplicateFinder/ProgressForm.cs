@@ -147,9 +147,14 @@ namespace AddinExpress.FuzzyDuplicateFinder
 			else
 			{
 				ProgressForm frm = new ProgressForm(progressMethod);
-        DialogResult frmResult = frm.ShowDialog();
-        frm.Dispose();
-				return frmResult;
+				try
+				{
+					return frm.ShowDialog();
+				}
+				finally
+				{
+					frm.Dispose();
+				}
 			}
 		}
 
@@ -189,7 +194,10 @@ namespace AddinExpress.FuzzyDuplicateFinder
 						progressMethod(args);
 					}
 				}
-				if (thread.ThreadState == System.Threading.ThreadState.Running)
+				// The dialog thread may not have its handle yet; it is told to close for as long as it runs.
+				while (thread.IsAlive && CurrentHandle == IntPtr.Zero)
+					Thread.Sleep(10);
+				if (thread.IsAlive)
 				{
 					MsgProgressCommand.PostMessage(CurrentHandle, (IntPtr)(int)ProgressCommand.cmdTerminateThread, IntPtr.Zero);
 				}
@@ -238,7 +246,7 @@ namespace AddinExpress.FuzzyDuplicateFinder
 				{
 					this.OnProgressMethod(args);
 				}
-				this.DialogResult = DialogResult.OK;
+				this.DialogResult = cancel ? DialogResult.Cancel : DialogResult.OK;
 			}
 		}
 
@@ -277,7 +285,7 @@ namespace AddinExpress.FuzzyDuplicateFinder
 							{
                 this.progressBar.Properties.Maximum = paramStruct.MaxValue;
 							}
-							if(paramStruct.Position > 0)
+							if(paramStruct.Position >= 0)
 							{
                 this.progressBar.Position = paramStruct.Position;
 							}

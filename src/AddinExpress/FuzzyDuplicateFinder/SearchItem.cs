@@ -162,6 +162,8 @@ namespace AddinExpress.FuzzyDuplicateFinder
                 // above.
                 Marshal.ReleaseComObject(r);
             }
+            else if (r != null)
+                Marshal.ReleaseComObject(r);
             return Result;
         }
 
@@ -228,10 +230,10 @@ namespace AddinExpress.FuzzyDuplicateFinder
             }
             string first = tmp.Substring(0, len);
             tmp = tmp.Substring(len);
-            // NewValue is escaped so characters such as "." or "(" are matched literally. The
-            // replacement string is still read as a Regex replacement, where "$" has meaning.
+            // NewValue is escaped so characters such as "." or "(" are matched literally, and "$" is
+            // doubled so the replacement is written literally too.
             Regex regEx = new Regex(Regex.Escape(NewValue));
-            ans = regEx.Replace(tmp, replace, 1);
+            ans = regEx.Replace(tmp, replace.Replace("$", "$$"), 1);
 
             return first + ans;
         }

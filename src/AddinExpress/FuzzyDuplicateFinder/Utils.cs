@@ -125,10 +125,13 @@ namespace AddinExpress.FuzzyDuplicateFinder
                             Result = true;
                             Marshal.ReleaseComObject(worksheetSheet);
                         }
-                        Marshal.ReleaseComObject(sheets);
                     }
                     catch
                     {
+                    }
+                    finally
+                    {
+                        Marshal.ReleaseComObject(sheets);
                     }
                 }
                 else Result = true;

@@ -138,8 +138,9 @@ namespace AddinExpress.AddIns.Common
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                Trace.WriteLine(e.Message);
             }
         }
 
