@@ -93,7 +93,7 @@ namespace xlFuzzyDuplicateFinder.Tests
                 });
                 // One cell selected: the used range is searched.
                 Assert.Empty(Search(pane, app, "B2", Type.Missing));
-                TestHost.Ui(() => Assert.Equal(new[] { "Smith", "London" }, pane.treeList.Nodes.Select(n => (string)n.GetValue(0))));
+                TestHost.Ui(() => Assert.Equal(new[] { "Smith", "London" }, pane.treeList.Nodes.Select(n => (string)n.GetValue(FuzzyFinderTreeList.ciCurrentValue))));
             });
         }
 
@@ -162,7 +162,7 @@ namespace xlFuzzyDuplicateFinder.Tests
                 TestHost.Ui(() =>
                 {
                     TableNode group = Assert.Single(pane.treeList.Nodes);
-                    Assert.Equal("apple", group.GetValue(1));
+                    Assert.Equal("apple", group.GetValue(FuzzyFinderTreeList.ciRightValue));
                     Assert.Equal(new[] { "aple|$A$3|1", "aple|$A$4|1", "apple|$A$1|1", "apple|$A$2|1", "apple|$A$3|0" },
                         group.Nodes.Select(n => Item(n).Value + "|" + Item(n).Address + "|" + Item(n).WordNumber));
                     pane.DoAction(group, BarItemKind.mkSetAsRightValue);
@@ -187,17 +187,17 @@ namespace xlFuzzyDuplicateFinder.Tests
                     TableNode group = pane.treeList.Nodes[0];
                     // A child's value becomes the group's Correct Value and goes to every child.
                     pane.DoAction(group.Nodes[2], BarItemKind.mkSetAsRightValue);
-                    Assert.Equal("Smyth", group.GetValue(1));
-                    Assert.All(group.Nodes, n => Assert.Equal("Smyth", n.GetValue(1)));
+                    Assert.Equal("Smyth", group.GetValue(FuzzyFinderTreeList.ciRightValue));
+                    Assert.All(group.Nodes, n => Assert.Equal("Smyth", n.GetValue(FuzzyFinderTreeList.ciRightValue)));
                     Assert.Equal(new[] { true, true, false }, group.Nodes.Select(n => Item(n).Changed));
                     // An edit of the group's Correct Value goes to every child, as the tree's edit commits it.
-                    group.SetValue(1, "Smeth");
+                    group.SetValue(FuzzyFinderTreeList.ciRightValue, "Smeth");
                     pane.DoAction(group, BarItemKind.mkSetAsRightValue);
-                    Assert.All(group.Nodes, n => Assert.Equal("Smeth", n.GetValue(1)));
+                    Assert.All(group.Nodes, n => Assert.Equal("Smeth", n.GetValue(FuzzyFinderTreeList.ciRightValue)));
                     Assert.True(Enabled(pane, "buttonApply"));
                     pane.treeList.Selection.Add(group);
                     pane.DoAction(null, BarItemKind.mkSetOriginalValue);
-                    Assert.Equal(new[] { "Smith", "Smith", "Smyth" }, group.Nodes.Select(n => (string)n.GetValue(1)));
+                    Assert.Equal(new[] { "Smith", "Smith", "Smyth" }, group.Nodes.Select(n => (string)n.GetValue(FuzzyFinderTreeList.ciRightValue)));
                     Assert.All(group.Nodes, n => Assert.False(Item(n).Changed));
                     Assert.False(Enabled(pane, "buttonApply"));
                 });
@@ -370,7 +370,7 @@ namespace xlFuzzyDuplicateFinder.Tests
             WithPane(Names, (pane, app) => TestHost.Ui(() =>
             {
                 Options(pane, 3, 4, true, true, Consts.Comma, Consts.Linebreak, "-");
-                pane.treeList.Columns[0].Width = 123;
+                pane.treeList.Columns[FuzzyFinderTreeList.ciCurrentValue].Width = 123;
             }));
             WithPane(Names, (pane, app) => TestHost.Ui(() =>
             {
@@ -380,7 +380,7 @@ namespace xlFuzzyDuplicateFinder.Tests
                 Assert.Equal(new[] { Consts.Linebreak, Consts.Comma, "-" }, pane.GetListDelimiters());
                 Assert.True(pane.GetDelimiterCheckedState(Consts.Linebreak));
                 Assert.False(pane.GetDelimiterCheckedState(Consts.Space));
-                Assert.Equal(123, pane.treeList.Columns[0].Width);
+                Assert.Equal(123, pane.treeList.Columns[FuzzyFinderTreeList.ciCurrentValue].Width);
             }), false);
         }
     }

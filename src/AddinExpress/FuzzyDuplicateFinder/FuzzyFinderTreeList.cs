@@ -5,7 +5,6 @@ namespace AddinExpress.FuzzyDuplicateFinder
     using AddinExpress.AddIns.Common;
     using AddinExpress.AddIns.Styles;
     using System;
-    using System.Collections;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Drawing;
@@ -57,36 +56,36 @@ namespace AddinExpress.FuzzyDuplicateFinder
             this.KeyDown += new KeyEventHandler(this.onTreeListKeyDown);
             base.NodeCheckedChanged += new TableCheckedChangedEventHandler(this.onNodeCheckedChanged);
             base.SelectionChanged += new TableSelectionChangedEventHandler(this.onSelectionChanged);
-            TableColumn column1 = new TableColumn();
-            column1.Caption = "Value";
-            column1.FieldName = "Value";
-            column1.Visible = true;
-            column1.AllowSort = true;
-            column1.Width = owner.FuzzyParams.ColValueWidth;
-            base.Columns.Add(column1);
-            TableColumn column2 = new TableColumn();
-            column2.Caption = "Correct Value";
-            column2.FieldName = "CorrectValue";
-            column2.Visible = true;
-            column2.Width = owner.FuzzyParams.ColCorrectValueWidth;
-            column2.ColumnType = TableColumnType.mkTextEdit;
-            base.Columns.Add(column2);
-            TableColumn column3 = new TableColumn();
-            column3.Caption = "Action";
-            column3.FieldName = "Action";
-            column3.Visible = true;
+            TableColumn valueColumn = new TableColumn();
+            valueColumn.Caption = "Value";
+            valueColumn.FieldName = "Value";
+            valueColumn.Visible = true;
+            valueColumn.AllowSort = true;
+            valueColumn.Width = owner.FuzzyParams.ColValueWidth;
+            base.Columns.Add(valueColumn);
+            TableColumn correctValueColumn = new TableColumn();
+            correctValueColumn.Caption = "Correct Value";
+            correctValueColumn.FieldName = "CorrectValue";
+            correctValueColumn.Visible = true;
+            correctValueColumn.Width = owner.FuzzyParams.ColCorrectValueWidth;
+            correctValueColumn.ColumnType = TableColumnType.mkTextEdit;
+            base.Columns.Add(correctValueColumn);
+            TableColumn actionColumn = new TableColumn();
+            actionColumn.Caption = "Action";
+            actionColumn.FieldName = "Action";
+            actionColumn.Visible = true;
             // The Action column has a fixed width scaled for the current DPI. Only the Value and
             // Correct Value widths are persisted.
-            column3.Width = DPIUtils.GetSizeFromDpiInt(43);
-            column3.Fixed = true;
-            column3.Image = DPIImages.fdf_check;
-            column3.ColumnType = TableColumnType.mkImage;
-            base.Columns.Add(column3);
-            TableColumn column4 = new TableColumn();
-            column4.Caption = "Address";
-            column4.FieldName = "Address";
-            column4.Visible = true;
-            base.Columns.Add(column4);
+            actionColumn.Width = DPIUtils.GetSizeFromDpiInt(43);
+            actionColumn.Fixed = true;
+            actionColumn.Image = DPIImages.fdf_check;
+            actionColumn.ColumnType = TableColumnType.mkImage;
+            base.Columns.Add(actionColumn);
+            TableColumn addressColumn = new TableColumn();
+            addressColumn.Caption = "Address";
+            addressColumn.FieldName = "Address";
+            addressColumn.Visible = true;
+            base.Columns.Add(addressColumn);
         }
 
         /// <summary>
@@ -114,8 +113,8 @@ namespace AddinExpress.FuzzyDuplicateFinder
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            owner.FuzzyParams.ColValueWidth = ((IList<TableColumn>)base.Columns)[0].Width;
-            owner.FuzzyParams.ColCorrectValueWidth = ((IList<TableColumn>)base.Columns)[1].Width;
+            owner.FuzzyParams.ColValueWidth = base.Columns[ciCurrentValue].Width;
+            owner.FuzzyParams.ColCorrectValueWidth = base.Columns[ciRightValue].Width;
             base.Dispose(disposing);
         }
 
@@ -163,17 +162,17 @@ namespace AddinExpress.FuzzyDuplicateFinder
                             {
                                 owner.ExcelApp.ExecuteExcel4Macro("SHOW.DETAIL(1," + range.Row + ",TRUE)");
                             }
-                            catch (Exception exception1)
+                            catch (Exception exception)
                             {
-                                AddinManager.Logger.AddException("onFocusedNodeChanged(0)", exception1);
+                                AddinManager.Logger.AddException("onFocusedNodeChanged(0)", exception);
                             }
                             try
                             {
                                 range.Select();
                             }
-                            catch (Exception exception2)
+                            catch (Exception exception)
                             {
-                                AddinManager.Logger.AddException("onFocusedNodeChanged(1)", exception2);
+                                AddinManager.Logger.AddException("onFocusedNodeChanged(1)", exception);
                             }
                         }
                         finally
@@ -220,9 +219,9 @@ namespace AddinExpress.FuzzyDuplicateFinder
             {
                 return;
             }
-            // A click in the Action column (index 2) does the same as committing a Correct Value
+            // A click in the Action column does the same as committing a Correct Value
             // edit.
-            if (e.Column.ColumnIndex == 2)
+            if (e.Column.ColumnIndex == ciAction)
             {
                 owner.DoAction(e.Node, BarItemKind.mkSetAsRightValue);
             }
@@ -233,7 +232,7 @@ namespace AddinExpress.FuzzyDuplicateFinder
             // Child rows are coloured in the Correct Value column. The changed colour has
             // priority, so the applied colour appears only while the shown text still equals
             // NewValue.
-            if ((e.Node.ParentNode != null) && (e.Column.ColumnIndex == 1))
+            if ((e.Node.ParentNode != null) && (e.Column.ColumnIndex == ciRightValue))
             {
                 SearchItem searchItem = null;
                 {
@@ -243,7 +242,7 @@ namespace AddinExpress.FuzzyDuplicateFinder
                     }
                     if (searchItem != null)
                     {
-                        if ((string)e.Node.GetValue(1) != searchItem.NewValue)
+                        if ((string)e.Node.GetValue(ciRightValue) != searchItem.NewValue)
                         {
                             e.Style.ChangeForeColor(Consts.colorOfChangedCell);
                         }
@@ -263,27 +262,26 @@ namespace AddinExpress.FuzzyDuplicateFinder
 
         private void onTreeListKeyDown(object sender, KeyEventArgs e)
         {
-            foreach (BarItemAction action in ((IEnumerable)owner.ItemActions))
+            foreach (BarItemAction action in owner.ItemActions)
             {
-                // Builds a value in the form of the Keys modifier flags (Shift 65536, Control
-                // 131072, Alt 262144) so it can be compared with Shortcut. For example, Ctrl+Q is
-                // 81 + 131072 = 131153.
-                int num1 = (int)e.KeyCode;
+                // Builds a value in the form of the Keys modifier flags so it can be compared with
+                // Shortcut. For example, Ctrl+Q is Keys.Q + Keys.Control, which is Shortcut.CtrlQ.
+                int keyValue = (int)e.KeyCode;
                 if (e.Control)
                 {
-                    num1 += 131072;
+                    keyValue += (int)Keys.Control;
                 }
                 if (e.Alt)
                 {
-                    num1 += 262144;
+                    keyValue += (int)Keys.Alt;
                 }
                 if (e.Shift)
                 {
-                    num1 += 65536;
+                    keyValue += (int)Keys.Shift;
                 }
                 // Only the first action with a matching shortcut runs. CtrlZ is listed for both
                 // mkSetOriginalValue and mkUndoChanges, so mkSetOriginalValue always wins.
-                if (num1 == (int)action.Shortcut)
+                if (keyValue == (int)action.Shortcut)
                 {
                     // Ctrl+A is matched but not dispatched here.
                     if (action.Kind == BarItemKind.mkSelectAll)
