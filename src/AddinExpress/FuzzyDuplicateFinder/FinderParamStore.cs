@@ -148,36 +148,35 @@ namespace AddinExpress.FuzzyDuplicateFinder
         {
             get
             {
-                string text1 = "";
+                string result = "";
                 var list = owner?.GetListDelimiters();
                 if (list != null)
                 {
-                    foreach (string text2 in list)
+                    foreach (string symbol in list)
                     {
-                        if (text2 == Consts.Linebreak)
+                        if (symbol == Consts.Linebreak)
                         {
-                            text1 += "\n";
+                            result += "\n";
                         }
                         else
                         {
-                            text1 += text2;
+                            result += symbol;
                         }
                     }
                 }
-                return text1;
+                return result;
             }
             set
             {
-                char[] chArray = value.ToCharArray();
                 List<string> list = new List<string>();
-                foreach (char c in chArray)
+                foreach (char c in value)
                 {
-                    string str = Convert.ToString(c);
+                    string symbol = Convert.ToString(c);
                     if (c == '\n')
                     {
-                        str = Consts.Linebreak;
+                        symbol = Consts.Linebreak;
                     }
-                    list.Add(str);
+                    list.Add(symbol);
                 }
                 owner.comboBoxDelimiters.Symbols = list;
             }
