@@ -14,7 +14,7 @@ namespace AddinExpress.FuzzyDuplicateFinder {
     /// Text is marshalled inline as a 60-byte ANSI buffer, so at most 59 characters survive plus
     /// the terminator.
     /// </summary>
-    [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public  struct ProgressValueParams {
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 60)]
         public string Text;

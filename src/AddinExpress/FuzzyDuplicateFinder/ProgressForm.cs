@@ -218,7 +218,7 @@ namespace AddinExpress.FuzzyDuplicateFinder
 			ProgressForm frm = new ProgressForm(null);
 			CurrentHandle = frm.Handle;
 			frm.TopMost = true;
-			DialogResult result = frm.ShowDialog();
+			frm.ShowDialog();
 			CurrentHandle = IntPtr.Zero; 
 			frm.Dispose();
 			mutex.ReleaseMutex();

@@ -67,8 +67,8 @@ namespace AddinExpress.FuzzyDuplicateFinder
                 do
                 {
                     handler = onClickEvent;
-                    EventHandler handler3 = (EventHandler)Delegate.Combine(handler, value);
-                    onClickEvent = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.clickEvent, handler3, handler);
+                    EventHandler updated = (EventHandler)Delegate.Combine(handler, value);
+                    onClickEvent = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.clickEvent, updated, handler);
                 }
                 while (onClickEvent != handler);
             }
@@ -79,8 +79,8 @@ namespace AddinExpress.FuzzyDuplicateFinder
                 do
                 {
                     handler = onClickEvent;
-                    EventHandler handler3 = (EventHandler)Delegate.Remove(handler, value);
-                    onClickEvent = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.clickEvent, handler3, handler);
+                    EventHandler updated = (EventHandler)Delegate.Remove(handler, value);
+                    onClickEvent = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.clickEvent, updated, handler);
                 }
                 while (onClickEvent != handler);
             }

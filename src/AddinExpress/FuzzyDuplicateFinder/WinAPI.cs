@@ -410,8 +410,8 @@ namespace AddinExpress.FuzzyDuplicateFinder {
                     MessageHandler onMessageEvent = this.onMessage;
                     do {
                         handler = onMessageEvent;
-                        MessageHandler handler3 = (MessageHandler)Delegate.Combine(handler, value);
-                        onMessageEvent = System.Threading.Interlocked.CompareExchange<MessageHandler>(ref this.onMessage, handler3, handler);
+                        MessageHandler updated = (MessageHandler)Delegate.Combine(handler, value);
+                        onMessageEvent = System.Threading.Interlocked.CompareExchange<MessageHandler>(ref this.onMessage, updated, handler);
                     }
                     while (onMessageEvent != handler);
                 }
@@ -420,8 +420,8 @@ namespace AddinExpress.FuzzyDuplicateFinder {
                     MessageHandler onMessageEvent = this.onMessage;
                     do {
                         handler = onMessageEvent;
-                        MessageHandler handler3 = (MessageHandler)Delegate.Remove(handler, value);
-                        onMessageEvent = System.Threading.Interlocked.CompareExchange<MessageHandler>( ref this.onMessage, handler3, handler);
+                        MessageHandler updated = (MessageHandler)Delegate.Remove(handler, value);
+                        onMessageEvent = System.Threading.Interlocked.CompareExchange<MessageHandler>( ref this.onMessage, updated, handler);
                     }
                     while (onMessageEvent != handler);
                 }

@@ -137,7 +137,7 @@ namespace AddinExpress.AddIns.Common
         {
             if (collection == null)
                 return;
-            foreach (ADXExcelTaskPanesCollectionItem v in (ADXExcelTaskPanesCollection) collection)
+            foreach (ADXExcelTaskPanesCollectionItem v in collection)
             {
                 if (v.TaskPaneInstance != null && initItem != v && v.TaskPaneInstance.Visible)
                 {
@@ -188,7 +188,7 @@ namespace AddinExpress.AddIns.Common
             try
             {
                 ADXExcelTaskPanesCollectionItem item = null;
-                foreach (ADXExcelTaskPanesCollectionItem it in (ADXExcelTaskPanesCollection) FormsManager.Items)
+                foreach (ADXExcelTaskPanesCollectionItem it in FormsManager.Items)
                 {
                     if (it.TaskPaneClassName == formType.FullName)
                     {
